@@ -19,7 +19,7 @@ namespace BrainDeck
         public const string Name = "BrainDeck";
         public const string Version = "2.42.0";
         public const string Url = "https://app.example/?app=windows";
-        public const string RegistryKey = "Software" + "\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" + Name;
+        public const string RegistryKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + Name;
         public const string MarkerName = "install.json";
         public static readonly string[] Files = { "BrainDeck.exe", "Uninstall.exe", "BrainDeck.ico" };
         public static string InstallPath { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", Name); } }
@@ -81,7 +81,7 @@ namespace BrainDeck
     {
         static string AppPath(string executable)
         {
-            string key = "Software" + @"\Microsoft\Windows\CurrentVersion\App Paths\" + executable;
+            string key = @"Software\Microsoft\Windows\CurrentVersion\App Paths\" + executable;
             foreach (RegistryHive hive in new[] { RegistryHive.CurrentUser, RegistryHive.LocalMachine })
             foreach (RegistryView view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
             {
