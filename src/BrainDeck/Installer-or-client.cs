@@ -26,7 +26,7 @@ namespace BrainDeck
         public static string DataPath { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Name); } }
         public static string StartShortcut { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", Name, Name + ".lnk"); } }
         public static string DesktopShortcut { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Name + ".lnk"); } }
-        public static bool SamePath(string a, string b) { string t = Path.GetFullPath(a).TrimEnd('\\'); return string.Equals(t, Path.GetFullPath(b).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase); }
+        public static bool SamePath(string a, string b) { return string.Equals(Path.GetFullPath(a).TrimEnd('\\'), Path.GetFullPath(b).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase); }
 
         public static string Quote(string argument)
         {
@@ -94,7 +94,7 @@ namespace BrainDeck
                     }
                 }
                 catch (System.Security.SecurityException) { }
-                catch (System.UnauthorizedAccessException) { }
+                catch (UnauthorizedAccessException) { }
                 catch (ArgumentException) { }
             }
             return null;
@@ -122,7 +122,7 @@ namespace BrainDeck
         }
 
         public static string[] LaunchArguments(string browser) { return new[] { "--user-data-dir=" + ProfilePath(browser), "--profile-directory=Default", "--no-first-run", "--no-default-browser-check", "--app=" + Product.Url }; }
-        public static ProcessStartInfo StartInfo(string browser) { string arguments = string.Join(" ", LaunchArguments(browser).Select(Product.Quote).ToArray()); return new ProcessStartInfo(browser, arguments) { UseShellExecute = false }; }
+        public static ProcessStartInfo StartInfo(string browser) { string arguments = string.Join(" ", LaunchArguments(browser).Select(Product.Quote)); return new ProcessStartInfo(browser, arguments) { UseShellExecute = false }; }
     }
 
     public static class Installer
@@ -168,7 +168,7 @@ namespace BrainDeck
             try
             {
                 Extract(stage); Directory.CreateDirectory(backup); Directory.CreateDirectory(folder);
-                var hashes = Product.Files.ToDictionary(name => name, name => (object)Product.Hash(Path.Combine(stage, name)));
+                var hashes = Product.Files.ToDictionary(name => name, name => Product.Hash(Path.Combine(stage, name)));
                 File.WriteAllText(Path.Combine(stage, Product.MarkerName), new JavaScriptSerializer().Serialize(new
                 {
                     product = Product.Name,
